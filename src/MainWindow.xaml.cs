@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using MultiBackgrounds.Pages;
 using MultiBackgrounds.Properties;
 using System;
@@ -569,5 +569,6 @@ namespace MultiBackgrounds
         public BitmapSource ThumbnailImage { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
+        public bool IsError { get; set; }
     }
 }

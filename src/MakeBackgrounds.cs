@@ -62,7 +62,7 @@ namespace MultiBackgrounds
         /// </summary>
         /// <param name="reCalc">再計算する場合はtrue<br/>現在設定されている背景がサムネイルの場合はfalse</param>
         /// <returns></returns>
-        public static (List<Rect> allMonitorsPosition, int thumbnailHeight) CalcMonitorPosition(bool reCalc)
+        public static (List<Rect> allMonitorsPosition, int thumbnailHeight) CalcMonitorPosition(bool reCalc = false)
         {
             int width = Default.ThumbnailWidth;
             // The cached layout is reused only when a recompute is not asked for and one already

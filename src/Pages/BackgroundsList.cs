@@ -524,6 +524,30 @@ public partial class BackgroundsList : Page
     }
 
     /// <summary>
+    /// The first descendant of type T in the visual tree, depth first
+    /// </summary>
+    /// <typeparam name="T"></typeparam>
+    /// <param name="parent"></param>
+    /// <returns></returns>
+    static T FindVisualChild<T>(DependencyObject parent) where T : DependencyObject
+    {
+        for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+        {
+            var child = VisualTreeHelper.GetChild(parent, i);
+            if (child is T found)
+            {
+                return found;
+            }
+            var descendant = FindVisualChild<T>(child);
+            if (descendant != null)
+            {
+                return descendant;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
     /// 選択されているバックグラウンド図を複製する
     /// </summary>
     /// <param name="sender"></param>

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MultiBackgrounds
+{
+    public partial class App : Application
+    {
+    }
+}
