@@ -299,10 +299,9 @@ public partial class BackgroundsList : Page
     /// <param name="e"></param>
     void Listview_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        // Selection changes only reach the lookup and apply steps when realtime apply is on;
-        // otherwise selectedSettingsIndex is not updated here.
-        if (listview.SelectedIndex == -1 ||
-            MultiBackgrounds.Properties.Settings.Default.RealtimeApplyBackgroundsList == false)
+        // The selected layout is looked up on every selection, so Delete and Duplicate act on
+        // it; it is applied only when realtime apply is on.
+        if (listview.SelectedIndex == -1)
         {
             return;
         }
@@ -611,7 +610,7 @@ public partial class BackgroundsList : Page
             List<Rect> list = SetBackgrounds.GetMonitorsRect(false);
             // Inserting at selectedSettingsIndex + 1 shifts every later layout up by one, so a
             // last used index after the source is moved with it.
-            if (MainWindow.selectedSettingsIndex <= MultiBackgrounds.Properties.Settings.Default.LastUsedIndex[list.Count - 1])
+            if (MainWindow.selectedSettingsIndex < MultiBackgrounds.Properties.Settings.Default.LastUsedIndex[list.Count - 1])
             {
                 MultiBackgrounds.Properties.Settings.Default.LastUsedIndex[list.Count - 1]++;
             }

@@ -69,7 +69,7 @@ namespace MultiBackgrounds.Pages
         private void OperationArea_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             _isMouseDown = true;
-            _startPoint = e.GetPosition(OperationArea);
+            _startPoint = e.GetPosition(MonitorCanvas);
             e.Handled = true;
         }
 
