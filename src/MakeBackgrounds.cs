@@ -303,7 +303,8 @@ namespace MultiBackgrounds
                     Rect oldImageposition = new(imageFile.X, imageFile.Y, imageFile.width, imageFile.height);
                     Rect intersectRect = Rect.Intersect(oldMonitorPosition, oldImageposition);
                     //画像とモニターが重なっていない場合は次のループへ
-                    if (intersectRect.IsEmpty)
+                    // An image fitted to one monitor is drawn on that monitor alone, cut at its edges as in the editor.
+                    if (intersectRect.IsEmpty || (imageFile.targetMonitor != -1 && imageFile.targetMonitor != monitorNumber))
                     {
                         ++monitorNumber;
                         continue;

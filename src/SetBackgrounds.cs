@@ -33,7 +33,8 @@ namespace MultiBackgrounds
             [return: MarshalAs(UnmanagedType.LPWStr)]
             string GetMonitorDevicePathAt(uint monitorIndex);
             uint GetMonitorDevicePathCount();
-            RECT GetMonitorRECT([MarshalAs(UnmanagedType.LPWStr)] string monitorID);
+            [PreserveSig]
+            int GetMonitorRECT([MarshalAs(UnmanagedType.LPWStr)] string monitorID, out RECT displayRect);
             void SetBackgroundColor(uint color);
             uint GetBackgroundColor();
             void SetPosition(int position);
@@ -71,15 +72,11 @@ namespace MultiBackgrounds
                 for (uint i = 0; i < count; i++)
                 {
                     string monitorId = wallpaper.GetMonitorDevicePathAt(i);
-                    try
+                    // A monitor that is not attached now (S_FALSE or an error) has no rectangle and is left out.
+                    if (wallpaper.GetMonitorRECT(monitorId, out RECT rect) == 0)
                     {
-                        RECT rect = wallpaper.GetMonitorRECT(monitorId);
                         monitorsRect.Add(new Rect(rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top));
                         monitorIds.Add(monitorId);
-                    }
-                    catch (COMException)
-                    {
-                        // A monitor that is not attached now has no rectangle and is left out.
                     }
                 }
             }
