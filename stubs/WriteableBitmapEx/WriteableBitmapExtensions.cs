@@ -81,6 +81,9 @@ namespace System.Windows.Media.Imaging
 
         public static WriteableBitmap Resize(this WriteableBitmap bmp, int width, int height, Interpolation interpolation)
         {
+            // Like Crop, a new bitmap is at least one pixel each way.
+            width = Math.Max(width, 1);
+            height = Math.Max(height, 1);
             int sw = bmp.PixelWidth, sh = bmp.PixelHeight;
             int[] src = Read(bmp);
             var pixels = new int[width * height];

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
+using System.Windows.Shell;
 
 namespace ModernWpf.Controls
 {
@@ -111,6 +112,8 @@ namespace ModernWpf.Controls
             _list.SetResourceReference(Control.ForegroundProperty, "SystemControlPageTextBaseHighBrush");
             _backButton.SetResourceReference(Control.ForegroundProperty, "SystemControlPageTextBaseHighBrush");
             _backButton.Click += (sender, e) => BackRequested?.Invoke(this, new NavigationViewBackRequestedEventArgs());
+            // On Windows 11 MainWindow's WindowChrome makes the window's top band a caption; the button keeps its clicks there.
+            WindowChrome.SetIsHitTestVisibleInChrome(_backButton, true);
             DockPanel.SetDock(_settingsItem, Dock.Bottom);
 
             DockPanel pane = new DockPanel { Width = 240 };
