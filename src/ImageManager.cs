@@ -21,6 +21,10 @@ namespace MultiBackgrounds
         /// File name of the kept thumbnail in the tmp folder, or null when none was made.
         /// </summary>
         public string? ThumbnailFile { get; set; }
+        /// <summary>
+        /// The file's last write time (UTC) when its size or thumbnail was read.
+        /// </summary>
+        public DateTime LastWriteTimeUtc { get; set; }
     }
 
     public static class ImageManager
@@ -64,12 +68,12 @@ namespace MultiBackgrounds
         }
 
         /// <summary>
-        /// Gives the pixel size of an image, from the list when it is known and otherwise from the
-        /// file's header.
+        /// Gives the pixel size of an image, from the list when it is known and still current, and
+        /// otherwise from the file's header.
         /// </summary>
         public static (int result, int width, int height) GetImageSize(string filePath)
         {
-            records.TryGetValue(filePath, out ImageRecord? record);
+            ImageRecord? record = GetKeptRecord(filePath);
             if (record != null && record.Width != 0 && record.Height != 0)
             {
                 return (0, record.Width, record.Height);
@@ -94,13 +98,14 @@ namespace MultiBackgrounds
 
         /// <summary>
         /// Loads an image as Pbgra32. A thumbnail is made once from the file, kept as a PNG in the
-        /// tmp folder and read from there afterwards, also when the file has gone.
+        /// tmp folder and read from there afterwards until the file is written again, also when the
+        /// file has gone.
         /// </summary>
         public static (int result, WriteableBitmap image) GetImage(string filePath, bool isThumbnail)
         {
             if (isThumbnail)
             {
-                records.TryGetValue(filePath, out ImageRecord? record);
+                ImageRecord? record = GetKeptRecord(filePath);
                 if (record != null && record.ThumbnailFile != null)
                 {
                     try
@@ -178,11 +183,36 @@ namespace MultiBackgrounds
             }
         }
 
+        /// <summary>
+        /// The record of a file. While the file exists and has been written since the record was
+        /// made, the record and its thumbnail are dropped, so that both are read again from the file.
+        /// </summary>
+        static ImageRecord? GetKeptRecord(string filePath)
+        {
+            if (records.TryGetValue(filePath, out ImageRecord? record) && File.Exists(filePath) && File.GetLastWriteTimeUtc(filePath) != record.LastWriteTimeUtc)
+            {
+                records.Remove(filePath);
+                try
+                {
+                    if (record.ThumbnailFile != null)
+                    {
+                        File.Delete(Path.Combine(tmpFolder, record.ThumbnailFile));
+                    }
+                }
+                catch
+                {
+                    // The old copy stays in the tmp folder unused.
+                }
+                return null;
+            }
+            return record;
+        }
+
         static ImageRecord GetRecord(string filePath)
         {
             if (!records.TryGetValue(filePath, out ImageRecord? record))
             {
-                record = new ImageRecord { FilePath = filePath };
+                record = new ImageRecord { FilePath = filePath, LastWriteTimeUtc = File.GetLastWriteTimeUtc(filePath) };
                 records[filePath] = record;
             }
             return record;
