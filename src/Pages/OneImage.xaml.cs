@@ -243,7 +243,7 @@ namespace MultiBackgrounds.Pages
                         }
                         else
                         {
-                            frameRect = new Rect(Frame.Rect.X, Frame.Rect.Y + deltaY, Frame.Rect.Width + deltaX > 50 ? Frame.Rect.Width + deltaX : 50, Frame.Rect.Height - deltaY > 50 ? Frame.Rect.Height - deltaY : 50);
+                            frameRect = new Rect(Frame.Rect.X, (Frame.Rect.Height - deltaY > 50 ? Frame.Rect.Y + deltaY : Frame.Rect.Y), Frame.Rect.Width + deltaX > 50 ? Frame.Rect.Width + deltaX : 50, Frame.Rect.Height - deltaY > 50 ? Frame.Rect.Height - deltaY : 50);
                         }
                     }
                     else if (changeFrameSizePosition == FrameSizePosition.LeftBottom)
@@ -264,7 +264,7 @@ namespace MultiBackgrounds.Pages
                         }
                         else
                         {
-                            frameRect = new Rect(Frame.Rect.X + deltaX, Frame.Rect.Y, Frame.Rect.Width - deltaX > 50 ? Frame.Rect.Width - deltaX : 50, Frame.Rect.Height + deltaY > 50 ? Frame.Rect.Height + deltaY : 50);
+                            frameRect = new Rect((Frame.Rect.Width - deltaX > 50 ? Frame.Rect.X + deltaX : Frame.Rect.X), Frame.Rect.Y, Frame.Rect.Width - deltaX > 50 ? Frame.Rect.Width - deltaX : 50, Frame.Rect.Height + deltaY > 50 ? Frame.Rect.Height + deltaY : 50);
                         }
                     }
                     else if (changeFrameSizePosition == FrameSizePosition.LeftCenter)
@@ -288,7 +288,7 @@ namespace MultiBackgrounds.Pages
                         }
                         else
                         {
-                            frameRect = new Rect(Frame.Rect.X + deltaX, Frame.Rect.Y, Frame.Rect.Width - deltaX > 50 ? Frame.Rect.Width - deltaX : 50, Frame.Rect.Height);
+                            frameRect = new Rect((Frame.Rect.Width - deltaX > 50 ? Frame.Rect.X + deltaX : Frame.Rect.X), Frame.Rect.Y, Frame.Rect.Width - deltaX > 50 ? Frame.Rect.Width - deltaX : 50, Frame.Rect.Height);
                         }
                     }
                     else if (changeFrameSizePosition == FrameSizePosition.RightCenter)
@@ -334,7 +334,7 @@ namespace MultiBackgrounds.Pages
                         }
                         else
                         {
-                            frameRect = new Rect(Frame.Rect.X, Frame.Rect.Y + deltaY, Frame.Rect.Width, Frame.Rect.Height - deltaY > 50 ? Frame.Rect.Height - deltaY : 50);
+                            frameRect = new Rect(Frame.Rect.X, (Frame.Rect.Height - deltaY > 50 ? Frame.Rect.Y + deltaY : Frame.Rect.Y), Frame.Rect.Width, Frame.Rect.Height - deltaY > 50 ? Frame.Rect.Height - deltaY : 50);
                         }
                     }
                     else if (changeFrameSizePosition == FrameSizePosition.CenterBottom)
@@ -460,8 +460,13 @@ namespace MultiBackgrounds.Pages
             sliderG.PreviewMouseUp += Slider_PreviewMouseUp;
             sliderB.PreviewMouseUp += Slider_PreviewMouseUp;
 
-            // This subscribes to a static system event each time the page loads.
+            // This subscribes to a static system event each time the page loads; OnUnload
+            // removes it again, so a page that has been left neither stays alive nor runs it.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
+        }
+        private void OnUnload(object sender, EventArgs args)
+        {
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
         }
         private void SystemEvents_DisplaySettingsChanged(object? sender, EventArgs e)
         {
@@ -573,6 +578,8 @@ namespace MultiBackgrounds.Pages
         {
             int marginMouseToFrame = 5; //適当なマージン5px
             Frame.Rect = frameRect;
+            // OnLoad hides the outline when the layout has no image, so it is shown again here.
+            PathFrame.Visibility = Visibility.Visible;
             if (isFree)
             {
                 // Each handle is a 10x10 square whose top-left is moved back by

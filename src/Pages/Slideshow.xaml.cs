@@ -50,8 +50,10 @@ namespace MultiBackgrounds.Pages
                 }
                 else
                 {
-                    // When no positive interval is saved, the fourth preset in the list is used.
+                    // When no positive interval is saved, the fourth preset in the list is used and
+                    // stored, so Play never starts a timer with a zero interval.
                     ComboInterval.SelectedIndex = 3;
+                    Properties.Settings.Default.SlideshowInterval = int.Parse(((ComboBoxItem)ComboInterval.SelectedItem).Content.ToString());
                 }
 
                 ComboInterval.SelectionChanged += ComboInterval_SelectionChanged;
@@ -86,9 +88,9 @@ namespace MultiBackgrounds.Pages
 
             // This counts down from the interval. For example, with a 5-minute interval and 2:10
             // elapsed, minute = 5 - 2 - 1 = 2 and second = 60 - 10 = 50, which shows "2:50".
-            int minute = Properties.Settings.Default.SlideshowInterval - (int)nowIntervalTime.TotalMinutes - 1;
-            // At exactly 0 seconds elapsed within a minute, the seconds part shows 00 instead of
-            // 60.
+            int minute = Properties.Settings.Default.SlideshowInterval - (int)nowIntervalTime.TotalMinutes - (nowIntervalTime.Seconds == 0 ? 0 : 1);
+            // At exactly 0 seconds elapsed within a minute, the minute is not reduced and the
+            // seconds part shows 00 instead of 60, so 2:00 elapsed of 5 minutes shows "3:00".
             int second = (60 - nowIntervalTime.Seconds) == 60 ? 0 : (60 - nowIntervalTime.Seconds);
             slideshowRemainingTime.Text = minute.ToString() + ":" + string.Format("{0:D2}", second);
             // The indicator is switched only when needed, so a timer that was resumed on page load
