@@ -54,7 +54,7 @@ namespace MultiBackgrounds
             {
                 imageResult = result;
             }
-            return (imageResult, drawingVisual); ;
+            return (imageResult, drawingVisual);
         }
 
         /// <summary>
@@ -361,10 +361,7 @@ namespace MultiBackgrounds
                                     intersectRect.Width * cropScaleX,
                                     intersectRect.Height * cropScaleY
                                 );
-                            var image2 = image.Crop(cropRect);
-
-
-                            results[monitorNumber] = image2;
+                            results[monitorNumber] = image.Crop(cropRect);
                             ++monitorNumber;
                             continue;
                         }

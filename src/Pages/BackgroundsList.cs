@@ -113,10 +113,8 @@ public partial class BackgroundsList : Page
                     {
                         if (index == editingIndex)
                         {
-                            var temp = MakeBackgrounds.MakeThumbnailImage(backgrounds, GetFrameColor(),
+                            var (error, bitmap) = MakeBackgrounds.MakeThumbnailImage(backgrounds, GetFrameColor(),
                                 GetMonitorColor());
-                            int error = temp.Item1;
-                            BitmapSource bitmap = temp.Item2;
                             list[editingIndex].ThumbnailImage = bitmap;
                             // On an error the thumbnail is still replaced but its size is not
                             // updated, and the method returns before the list refresh.
@@ -166,9 +164,7 @@ public partial class BackgroundsList : Page
             {
                 if (backgrounds.monitorCount == monitors.Count)
                 {
-                    var temp = MakeBackgrounds.MakeThumbnailImage(backgrounds, GetFrameColor(), GetMonitorColor());
-                    int error = temp.Item1;
-                    BitmapSource bitmap = temp.Item2;
+                    var (error, bitmap) = MakeBackgrounds.MakeThumbnailImage(backgrounds, GetFrameColor(), GetMonitorColor());
                     list[index].ThumbnailImage = bitmap;
                     if (error != 0)//エラー型の時はエラーメッセージを表示
                     {
@@ -248,11 +244,9 @@ public partial class BackgroundsList : Page
             Height = height,
             IsError = false,
         };
-        var temp = MakeBackgrounds.MakeThumbnailImage(backgrounds, GetFrameColor(),
-            GetMonitorColor());
         //サムネイル生成もエラーが発生したら配列やバックグラウンド設定ファイルやpngファイルによる不具合
-        int error = temp.Item1;
-        BitmapSource bitmap = temp.Item2;
+        var (error, bitmap) = MakeBackgrounds.MakeThumbnailImage(backgrounds, GetFrameColor(),
+            GetMonitorColor());
         listviewList.ThumbnailImage = bitmap;
 
         //エラーが発生したら
@@ -567,7 +561,6 @@ public partial class BackgroundsList : Page
 
                 imageFiles = new List<MultiBackgrounds.Properties.ImageFile>(),
             };
-            int i = 0;
             foreach (MultiBackgrounds.Properties.ImageFile imageFile in MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles)
             {
                 MultiBackgrounds.Properties.ImageFile newImageFile = new()
@@ -584,35 +577,31 @@ public partial class BackgroundsList : Page
                 };
 
                 newBackgrounds.imageFiles.Add(newImageFile);
-
-                i++;
             }
             // Colors are copied element by element so the copy does not share the array with the
             // source layout.
             newBackgrounds.backgroundColors = new System.Drawing.Color[MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].backgroundColors.Length];
-            i = 0;
+            int i = 0;
             foreach (System.Drawing.Color color in MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].backgroundColors)
             {
                 newBackgrounds.backgroundColors[i] = color;
                 i++;
             }
             newBackgrounds.backgroundColorsString = new List<string>();
-            i = 0;
             foreach (string str in MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].backgroundColorsString)
             {
                 newBackgrounds.backgroundColorsString.Add(str);
-                i++;
             }
             // The copy is inserted right after the source so it appears next to it both in the
             // settings and in the filtered thumbnail list.
             MainWindow.BackgroundsSettings.backgrounds.Insert(MainWindow.selectedSettingsIndex + 1, newBackgrounds);
             MainWindow.CheckLastUsedIndex();
-            List<Rect> list = SetBackgrounds.GetMonitorsRect(false);
+            List<Rect> monitors = SetBackgrounds.GetMonitorsRect(false);
             // Inserting at selectedSettingsIndex + 1 shifts every later layout up by one, so a
             // last used index after the source is moved with it.
-            if (MainWindow.selectedSettingsIndex < MultiBackgrounds.Properties.Settings.Default.LastUsedIndex[list.Count - 1])
+            if (MainWindow.selectedSettingsIndex < MultiBackgrounds.Properties.Settings.Default.LastUsedIndex[monitors.Count - 1])
             {
-                MultiBackgrounds.Properties.Settings.Default.LastUsedIndex[list.Count - 1]++;
+                MultiBackgrounds.Properties.Settings.Default.LastUsedIndex[monitors.Count - 1]++;
             }
 
             //サムネイルを複製する
@@ -620,7 +609,7 @@ public partial class BackgroundsList : Page
             {
                 Width = this.list[listview.SelectedIndex].Width,
                 Height = this.list[listview.SelectedIndex].Height,
-                ThumbnailImage = (BitmapSource?)this.list[listview.SelectedIndex].ThumbnailImage.Clone(),
+                ThumbnailImage = this.list[listview.SelectedIndex].ThumbnailImage.Clone(),
                 IsError = this.list[listview.SelectedIndex].IsError,
             };
             // The thumbnail is cloned rather than regenerated, and inserted at the matching

@@ -239,7 +239,7 @@ namespace MultiBackgrounds.Pages
                             var w = (Frame.Rect.Width + deltaX);
                             var h = w * MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].originalHeight / MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].originalWidth;
                             deltaY = Frame.Rect.Height - h;
-                            frameRect = new Rect(Frame.Rect.X, Frame.Rect.Y + deltaY, w, h); ;
+                            frameRect = new Rect(Frame.Rect.X, Frame.Rect.Y + deltaY, w, h);
                         }
                         else
                         {
@@ -260,7 +260,7 @@ namespace MultiBackgrounds.Pages
                             }
                             var w = Frame.Rect.Width - deltaX;
                             var h = w * MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].originalHeight / MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].originalWidth;
-                            frameRect = new Rect(Frame.Rect.X + deltaX, Frame.Rect.Y, w, h); ;
+                            frameRect = new Rect(Frame.Rect.X + deltaX, Frame.Rect.Y, w, h);
                         }
                         else
                         {
@@ -866,8 +866,7 @@ namespace MultiBackgrounds.Pages
                         imageFile.fitPosition = (FitPos)(Settings.Default.DefaultFitPosition);
                     }
                     MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles.Add(imageFile);
-                    var (allMonitorsPositionTemp, _) = MakeBackgrounds.CalcMonitorPosition();
-                    List<Rect> preBackgroundMonitorRect = allMonitorsPositionTemp;
+                    var (preBackgroundMonitorRect, _) = MakeBackgrounds.CalcMonitorPosition();
 
                     var result = MakeBackgrounds.CalcImagePosition(MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex], preBackgroundMonitorRect);
                     if (result != 0)
@@ -972,10 +971,10 @@ namespace MultiBackgrounds.Pages
                         imageCanvassList[count].Height = imageFile.height * factor;
                         Canvas.SetLeft(imageCanvassList[count], imageFile.X * factor + (width - MakeBackgrounds.allMonitorsWidth * factor) / 2);
                         Canvas.SetTop(imageCanvassList[count], imageFile.Y * factor + (height - MakeBackgrounds.allMonitorsHeight * factor) / 2);
-                        ((Image)((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Content).Width = imageFile.width * factor;
-                        ((Image)((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Content).Height = imageFile.height * factor;
-                        Canvas.SetLeft(((Canvas)imageCanvassList[count]).Children[0], 0);
-                        Canvas.SetTop(((Canvas)imageCanvassList[count]).Children[0], 0);
+                        ((Image)((ContentControl)imageCanvassList[count].Children[0]).Content).Width = imageFile.width * factor;
+                        ((Image)((ContentControl)imageCanvassList[count].Children[0]).Content).Height = imageFile.height * factor;
+                        Canvas.SetLeft(imageCanvassList[count].Children[0], 0);
+                        Canvas.SetTop(imageCanvassList[count].Children[0], 0);
                         break;
                     case FitPos.FitMonitorFreeAspect:
                     case FitPos.FitMonitorFixAspectTopOrLeft:
@@ -988,10 +987,10 @@ namespace MultiBackgrounds.Pages
                         imageCanvassList[count].Height = MakeBackgrounds.allMonitorsPosition[imageFile.targetMonitor].Height * factor;
                         Canvas.SetLeft(imageCanvassList[count], MakeBackgrounds.allMonitorsPosition[imageFile.targetMonitor].X * factor + (width - MakeBackgrounds.allMonitorsWidth * factor) / 2);
                         Canvas.SetTop(imageCanvassList[count], MakeBackgrounds.allMonitorsPosition[imageFile.targetMonitor].Y * factor + (height - MakeBackgrounds.allMonitorsHeight * factor) / 2);
-                        ((Image)((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Content).Width = imageFile.width * factor;
-                        ((Image)((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Content).Height = imageFile.height * factor;
-                        Canvas.SetLeft(((Canvas)imageCanvassList[count]).Children[0], imageFile.X * factor - MakeBackgrounds.allMonitorsPosition[imageFile.targetMonitor].X * factor);
-                        Canvas.SetTop(((Canvas)imageCanvassList[count]).Children[0], imageFile.Y * factor - MakeBackgrounds.allMonitorsPosition[imageFile.targetMonitor].Y * factor);
+                        ((Image)((ContentControl)imageCanvassList[count].Children[0]).Content).Width = imageFile.width * factor;
+                        ((Image)((ContentControl)imageCanvassList[count].Children[0]).Content).Height = imageFile.height * factor;
+                        Canvas.SetLeft(imageCanvassList[count].Children[0], imageFile.X * factor - MakeBackgrounds.allMonitorsPosition[imageFile.targetMonitor].X * factor);
+                        Canvas.SetTop(imageCanvassList[count].Children[0], imageFile.Y * factor - MakeBackgrounds.allMonitorsPosition[imageFile.targetMonitor].Y * factor);
                         break;
                     case FitPos.FitAllMonitorFreeAspect:
                     case FitPos.FitAllMonitorFixAspectTopOrLeft:
@@ -1003,10 +1002,10 @@ namespace MultiBackgrounds.Pages
                         imageCanvassList[count].Height = MakeBackgrounds.allMonitorsHeight * factor;
                         Canvas.SetLeft(imageCanvassList[count], (width - MakeBackgrounds.allMonitorsWidth * factor) / 2);
                         Canvas.SetTop(imageCanvassList[count], (height - MakeBackgrounds.allMonitorsHeight * factor) / 2);
-                        ((Image)((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Content).Width = imageFile.width * factor;
-                        ((Image)((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Content).Height = imageFile.height * factor;
-                        Canvas.SetLeft(((Canvas)imageCanvassList[count]).Children[0], imageFile.X * factor);
-                        Canvas.SetTop(((Canvas)imageCanvassList[count]).Children[0], imageFile.Y * factor);
+                        ((Image)((ContentControl)imageCanvassList[count].Children[0]).Content).Width = imageFile.width * factor;
+                        ((Image)((ContentControl)imageCanvassList[count].Children[0]).Content).Height = imageFile.height * factor;
+                        Canvas.SetLeft(imageCanvassList[count].Children[0], imageFile.X * factor);
+                        Canvas.SetTop(imageCanvassList[count].Children[0], imageFile.Y * factor);
                         break;
                 }
                 count++;
@@ -1060,8 +1059,7 @@ namespace MultiBackgrounds.Pages
                 MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].filePath = path;
                 MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].originalWidth = 0;
                 MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].originalHeight = 0;
-                var (allMonitorsPositionTemp, _) = MakeBackgrounds.CalcMonitorPosition();
-                List<Rect> preBackgroundMonitorRect = allMonitorsPositionTemp;
+                var (preBackgroundMonitorRect, _) = MakeBackgrounds.CalcMonitorPosition();
 
                 var result = MakeBackgrounds.CalcImagePosition(MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex], preBackgroundMonitorRect);
                 if (result != 0)
@@ -1089,7 +1087,7 @@ namespace MultiBackgrounds.Pages
                     MainWindow.ShowErrorMessage(error);
                     return;
                 }
-                ((ContentControl)((Canvas)imageCanvassList[selectedImageIndex]).Children[0]).Content = image;
+                ((ContentControl)imageCanvassList[selectedImageIndex].Children[0]).Content = image;
                 result = DrawBackgroundImageOnCanvas();
                 if (result != 0)
                 {
@@ -1136,7 +1134,7 @@ namespace MultiBackgrounds.Pages
             {
                 // This finds the canvas whose Tag equals the removed index. Tags of later canvases
                 // then drop by one so that Tag keeps matching the position in imageFiles.
-                if (int.Parse(((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Tag.ToString()) == selectedImageIndex)
+                if (int.Parse(((ContentControl)imageCanvassList[count].Children[0]).Tag.ToString()) == selectedImageIndex)
                 {
                     break;
                 }
@@ -1146,7 +1144,7 @@ namespace MultiBackgrounds.Pages
             imageCanvassList.RemoveAt(count);
             for (int i = count; i < imageCanvassList.Count; i++)
             {
-                ((ContentControl)((Canvas)imageCanvassList[i]).Children[0]).Tag = int.Parse(((ContentControl)((Canvas)imageCanvassList[i]).Children[0]).Tag.ToString()) - 1;
+                ((ContentControl)imageCanvassList[i].Children[0]).Tag = int.Parse(((ContentControl)imageCanvassList[i].Children[0]).Tag.ToString()) - 1;
             }
             if (MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles.Count == 0)
             {
@@ -1225,8 +1223,7 @@ namespace MultiBackgrounds.Pages
                         }
                     }
                     //次の画像をセット
-                    var (allMonitorsPositionTemp, _) = MakeBackgrounds.CalcMonitorPosition();
-                    List<Rect> preBackgroundMonitorRect = allMonitorsPositionTemp;
+                    var (preBackgroundMonitorRect, _) = MakeBackgrounds.CalcMonitorPosition();
 
                     var result = MakeBackgrounds.CalcImagePosition(MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex], preBackgroundMonitorRect);
                     if (result != 0)
@@ -1298,7 +1295,7 @@ namespace MultiBackgrounds.Pages
                 foreach (Canvas canvas in imageCanvassList)
                 {
                     Panel.SetZIndex(canvas, 1000 + count);
-                    ((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Tag = count;
+                    ((ContentControl)imageCanvassList[count].Children[0]).Tag = count;
                     count++;
                 }
                 selectedImageIndex = MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles.Count - 1;
@@ -1321,7 +1318,7 @@ namespace MultiBackgrounds.Pages
                 foreach (Canvas canvas in imageCanvassList)
                 {
                     Panel.SetZIndex(canvas, 1000 + count);
-                    ((ContentControl)((Canvas)imageCanvassList[count]).Children[0]).Tag = count;
+                    ((ContentControl)imageCanvassList[count].Children[0]).Tag = count;
                     count++;
                 }
                 selectedImageIndex = 0;
@@ -1336,8 +1333,7 @@ namespace MultiBackgrounds.Pages
                 MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].targetMonitor = int.Parse(((ComboBoxItem)((ComboBox)sender).SelectedItem).Tag.ToString());
 
                 //次の画像をセット
-                var (allMonitorsPositionTemp, _) = MakeBackgrounds.CalcMonitorPosition();
-                List<Rect> preBackgroundMonitorRect = allMonitorsPositionTemp;
+                var (preBackgroundMonitorRect, _) = MakeBackgrounds.CalcMonitorPosition();
 
                 var result = MakeBackgrounds.CalcImagePosition(MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex], preBackgroundMonitorRect);
                 if (result != 0)
