@@ -22,7 +22,7 @@ namespace MultiBackgrounds
 
     /// <summary>
     /// The number groups matter: 0–1 are free position, 10–13 fit one monitor and 20–23 fit all
-    /// monitors. The settings page stores and compares the raw values 10–13, so these numbers must
+    /// monitors. The DefaultFitPosition setting keeps the raw values 10–13, so these numbers must
     /// not change.
     /// </summary>
     public enum FitPos

@@ -191,19 +191,19 @@ namespace MultiBackgrounds
 
             switch (result)
             {
-                case 0: message = Properties.Resources.ErrorFailedCreateDirectory; break;
-                case 1: message = Properties.Resources.ErrorFailedSaveImageFile; break;
-                case 2: message = Properties.Resources.ErrorFailedSaveSettingsFile; break;
-                case 3: message = Properties.Resources.ErrorFailedOpenImageFile; break;
-                case 4: message = Properties.Resources.ErrorFailedCreateDirectoryAndApplyBackground; break;
-                case 5: message = Properties.Resources.ErrorFailedSaveImageFileAndApplyBackground; break;
-                case 6: message = Properties.Resources.ErrorFailedSaveSettingsFileAndApplyBackground; break;
-                case 7: message = Properties.Resources.ErrorFailedOpenImageFileAndApplyBackground; break;
-                case 8: message = Properties.Resources.ErrorFailedCreateDirectoryAndBackToBackgroundsList; break;
-                case 9: message = Properties.Resources.ErrorFailedSaveImageFileAndBackToBackgroundsList; break;
-                case 10: message = Properties.Resources.ErrorFailedSaveSettingsFileAndBackToBackgroundsList; break;
-                case 11: message = Properties.Resources.ErrorFailedOpenImageFileAndBackToBackgroundsList; break;
-                case 12: message = Properties.Resources.ErrorCantEdit; break;
+                case (int)ErrorMessage.ErrorFailedCreateDirectory: message = Properties.Resources.ErrorFailedCreateDirectory; break;
+                case (int)ErrorMessage.ErrorFailedSaveImageFile: message = Properties.Resources.ErrorFailedSaveImageFile; break;
+                case (int)ErrorMessage.ErrorFailedSaveSettingsFile: message = Properties.Resources.ErrorFailedSaveSettingsFile; break;
+                case (int)ErrorMessage.ErrorFailedOpenImageFile: message = Properties.Resources.ErrorFailedOpenImageFile; break;
+                case (int)ErrorMessage.ErrorFailedCreateDirectoryAndApplyBackground: message = Properties.Resources.ErrorFailedCreateDirectoryAndApplyBackground; break;
+                case (int)ErrorMessage.ErrorFailedSaveImageFileAndApplyBackground: message = Properties.Resources.ErrorFailedSaveImageFileAndApplyBackground; break;
+                case (int)ErrorMessage.ErrorFailedSaveSettingsFileAndApplyBackground: message = Properties.Resources.ErrorFailedSaveSettingsFileAndApplyBackground; break;
+                case (int)ErrorMessage.ErrorFailedOpenImageFileAndApplyBackground: message = Properties.Resources.ErrorFailedOpenImageFileAndApplyBackground; break;
+                case (int)ErrorMessage.ErrorFailedCreateDirectoryAndBackToBackgroundsList: message = Properties.Resources.ErrorFailedCreateDirectoryAndBackToBackgroundsList; break;
+                case (int)ErrorMessage.ErrorFailedSaveImageFileAndBackToBackgroundsList: message = Properties.Resources.ErrorFailedSaveImageFileAndBackToBackgroundsList; break;
+                case (int)ErrorMessage.ErrorFailedSaveSettingsFileAndBackToBackgroundsList: message = Properties.Resources.ErrorFailedSaveSettingsFileAndBackToBackgroundsList; break;
+                case (int)ErrorMessage.ErrorFailedOpenImageFileAndBackToBackgroundsList: message = Properties.Resources.ErrorFailedOpenImageFileAndBackToBackgroundsList; break;
+                case (int)ErrorMessage.ErrorCantEdit: message = Properties.Resources.ErrorCantEdit; break;
                 default: message = Properties.Resources.ErrorOccurred + "(" + result.ToString() + ")"; break;
             }
             MessageBox.Show(message);
@@ -373,8 +373,7 @@ namespace MultiBackgrounds
             }
             catch
             {
-                // 2 is the settings-file error message.
-                ShowErrorMessage(2);
+                ShowErrorMessage((int)ErrorMessage.ErrorFailedSaveSettingsFile);
             }
         }
         private void Window_Closed(object sender, EventArgs e)
@@ -522,10 +521,10 @@ namespace MultiBackgrounds
                 {
                     // Turns the base error codes into their "and apply background" messages, so a
                     // slideshow failure reports which step it was on.
-                    case 0: result = 4; break;
-                    case 1: result = 5; break;
-                    case 2: result = 6; break;
-                    case 3: result = 7; break;
+                    case 0: result = (int)ErrorMessage.ErrorFailedCreateDirectoryAndApplyBackground; break;
+                    case 1: result = (int)ErrorMessage.ErrorFailedSaveImageFileAndApplyBackground; break;
+                    case 2: result = (int)ErrorMessage.ErrorFailedSaveSettingsFileAndApplyBackground; break;
+                    case 3: result = (int)ErrorMessage.ErrorFailedOpenImageFileAndApplyBackground; break;
                 }
                 ShowErrorMessage(result);
             }

@@ -314,10 +314,10 @@ public partial class BackgroundsList : Page
                 // display; the 0 case is never reached inside this branch.
                 error = error switch
                 {
-                    0 => 4,
-                    1 => 5,
-                    2 => 6,
-                    3 => 7,
+                    0 => (int)ErrorMessage.ErrorFailedCreateDirectoryAndApplyBackground,
+                    1 => (int)ErrorMessage.ErrorFailedSaveImageFileAndApplyBackground,
+                    2 => (int)ErrorMessage.ErrorFailedSaveSettingsFileAndApplyBackground,
+                    3 => (int)ErrorMessage.ErrorFailedOpenImageFileAndApplyBackground,
                     _ => error,
                 };
                 MainWindow.ShowErrorMessage(error);
@@ -348,7 +348,7 @@ public partial class BackgroundsList : Page
         if (list[listview.SelectedIndex].IsError)
         {
             //エラーメッセージを出す
-            MainWindow.ShowErrorMessage(12);
+            MainWindow.ShowErrorMessage((int)ErrorMessage.ErrorCantEdit);
             return;
         }
         // Kept so OnLoad can rebuild just this thumbnail when the page is shown again.

@@ -1190,7 +1190,7 @@ namespace MultiBackgrounds.Pages
 
                     // Tags 10 to 13 are the per-monitor fit modes and need a target monitor, so -1
                     // becomes monitor 0. All other modes span or ignore monitors and get -1.
-                    if (10 <= (int)MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].fitPosition && (int)MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].fitPosition <= 13)
+                    if (FitPos.FitMonitorFreeAspect <= MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].fitPosition && MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].fitPosition <= FitPos.FitMonitorFixAspectBottomOrRight)
                     {
                         if (MainWindow.BackgroundsSettings.backgrounds[MainWindow.selectedSettingsIndex].imageFiles[selectedImageIndex].targetMonitor == -1)
                         {

@@ -40,10 +40,10 @@ namespace MultiBackgrounds.Pages
             // but is not written back until the selection changes.
             ComboDefaultFitPos.SelectedIndex = Properties.Settings.Default.DefaultFitPosition switch
             {
-                10 => 0,//FitPos.FitMonitorFreeAspect
-                12 => 1,//FitPos.FitMonitorFixAspectCenter
-                11 => 2,//FitPos.FitMonitorFixAspectTopOrLeft
-                13 => 3,//FitPos.FitMonitorFixAspectBottomOrRight
+                (int)FitPos.FitMonitorFreeAspect => 0,
+                (int)FitPos.FitMonitorFixAspectCenter => 1,
+                (int)FitPos.FitMonitorFixAspectTopOrLeft => 2,
+                (int)FitPos.FitMonitorFixAspectBottomOrRight => 3,
                 _ => 0,
             };
             notificationAreaToggle.IsOn = Properties.Settings.Default.NotificationArea;
