@@ -215,13 +215,13 @@ namespace MultiBackgrounds
                 Settings.Default.LastUsedIndex = new List<int>();
             }
 
-            List<Rect> max = SetBackgrounds.GetMonitorsRect(false);
+            List<Rect> monitors = SetBackgrounds.GetMonitorsRect(false);
 
-            if (Settings.Default.LastUsedIndex.Count < max.Count)
+            if (Settings.Default.LastUsedIndex.Count < monitors.Count)
             {
                 // Appends -1 for every missing slot; with 1 stored entry and 3 monitors, 2 entries
                 // are added, so the list never shrinks when monitors are removed.
-                for (int i = max.Count - Settings.Default.LastUsedIndex.Count; i > 0; i--)
+                for (int i = monitors.Count - Settings.Default.LastUsedIndex.Count; i > 0; i--)
                 {
                     Settings.Default.LastUsedIndex.Add(-1);
                 }
@@ -291,7 +291,7 @@ namespace MultiBackgrounds
                     ModernWpf.Controls.NavigationViewItem nvitem = (ModernWpf.Controls.NavigationViewItem)args.SelectedItem;
                     iconName = nvitem.Tag?.ToString();
                 }
-                // Tags and the settings entry must match NavigationIcon names exactly; anything
+                // Tags and the settings entry must match NaviIcon names exactly; anything
                 // else is ignored and no navigation happens.
                 if (Enum.TryParse(iconName, out NaviIcon icon))
                 {
@@ -412,13 +412,13 @@ namespace MultiBackgrounds
 
         private void Window_ContentRendered_1(object sender, EventArgs e)
         {
-            if (ContentFrame.Content is BackgroundsList keyPages)
+            if (ContentFrame.Content is BackgroundsList backgroundsList)
             {
                 // Disables the whole window while the thumbnails load so no input reaches the list
                 // mid-load.
                 var main = (UIElement)VisualTreeHelper.GetChild(this, 0);
                 main.IsEnabled = false;
-                keyPages.AddAllThumbnailImage();
+                backgroundsList.AddAllThumbnailImage();
                 main.IsEnabled = true;
             }
 

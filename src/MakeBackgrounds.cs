@@ -28,24 +28,24 @@ namespace MultiBackgrounds
 
             var (result, images) = MakeImage(backgrounds, true);
 
-            var drawingVisual = new WriteableBitmap(thumbnailWidth, thumbnailHeight, 96, 96, PixelFormats.Pbgra32, null);
+            var thumbnail = new WriteableBitmap(thumbnailWidth, thumbnailHeight, 96, 96, PixelFormats.Pbgra32, null);
 
-            using (var context = drawingVisual.GetBitmapContext())
+            using (var context = thumbnail.GetBitmapContext())
             {
-                drawingVisual.Clear(Colors.Transparent);
+                thumbnail.Clear(Colors.Transparent);
                 int monitorNumber = 0;
                 foreach (var position in allMonitorsPosition)
                 {
                     //アスペクト比が崩れないように少し大きめの枠を描画して、画像を表示した上から線を描いて凹んでいるように見せる
-                    drawingVisual.FillRectangle((int)(position.X * shrink), (int)(position.Y * shrink), (int)((position.Width + position.X) * shrink), (int)((position.Height + position.Y) * shrink), monitorColor);
+                    thumbnail.FillRectangle((int)(position.X * shrink), (int)(position.Y * shrink), (int)((position.Width + position.X) * shrink), (int)((position.Height + position.Y) * shrink), monitorColor);
                     // images is null when MakeImage fails, and then only the empty frames are
                     // drawn.
                     if (images != null && images[monitorNumber] != null)
                     {
                         var image = images[monitorNumber].Resize((int)(position.Width * shrink), (int)(position.Height * shrink), WriteableBitmapExtensions.Interpolation.Bilinear);
-                        drawingVisual.Blit(new System.Windows.Rect((position.X) * shrink, (position.Y) * shrink, (position.Width) * shrink, (position.Height) * shrink), image, new System.Windows.Rect(0, 0, image.PixelWidth, image.PixelHeight), WriteableBitmapExtensions.BlendMode.None);
+                        thumbnail.Blit(new System.Windows.Rect((position.X) * shrink, (position.Y) * shrink, (position.Width) * shrink, (position.Height) * shrink), image, new System.Windows.Rect(0, 0, image.PixelWidth, image.PixelHeight), WriteableBitmapExtensions.BlendMode.None);
                     }
-                    drawingVisual.DrawRectangle((int)(position.X * shrink), (int)(position.Y * shrink), (int)((position.Width + position.X) * shrink), (int)((position.Height + position.Y) * shrink), frameColor);
+                    thumbnail.DrawRectangle((int)(position.X * shrink), (int)(position.Y * shrink), (int)((position.Width + position.X) * shrink), (int)((position.Height + position.Y) * shrink), frameColor);
                     monitorNumber++;
                 }
             }
@@ -54,7 +54,7 @@ namespace MultiBackgrounds
             {
                 imageResult = result;
             }
-            return (imageResult, drawingVisual);
+            return (imageResult, thumbnail);
         }
 
         /// <summary>

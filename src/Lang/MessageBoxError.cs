@@ -8,14 +8,14 @@ namespace MultiBackgrounds.Lang
     {
         // Applying the background failed (apply codes 0 to 3).
         SetWallpaperError = (int)ErrorMessage.ErrorFailedCreateDirectoryAndApplyBackground,
-        HisutouryouNoFileOpenError = (int)ErrorMessage.ErrorFailedSaveImageFileAndApplyBackground,
-        TempBitmapFileCreateError = (int)ErrorMessage.ErrorFailedSaveSettingsFileAndApplyBackground,
-        SetWallpaperCannotReadIMageError = (int)ErrorMessage.ErrorFailedOpenImageFileAndApplyBackground,
+        SetWallpaperSaveImageError = (int)ErrorMessage.ErrorFailedSaveImageFileAndApplyBackground,
+        SetWallpaperSaveSettingsError = (int)ErrorMessage.ErrorFailedSaveSettingsFileAndApplyBackground,
+        SetWallpaperCannotReadImageError = (int)ErrorMessage.ErrorFailedOpenImageFileAndApplyBackground,
         // Loading an image failed (image-load codes 0 to 3) and the page goes back to the list.
         GetImageError = (int)ErrorMessage.ErrorFailedCreateDirectoryAndBackToBackgroundsList,
-        ThumbnailFileNotExist = (int)ErrorMessage.ErrorFailedSaveImageFileAndBackToBackgroundsList,
-        GetImageByteError = (int)ErrorMessage.ErrorFailedSaveSettingsFileAndBackToBackgroundsList,
-        CSSerizlizerGetImageByteError = (int)ErrorMessage.ErrorFailedOpenImageFileAndBackToBackgroundsList,
+        GetImageSaveImageError = (int)ErrorMessage.ErrorFailedSaveImageFileAndBackToBackgroundsList,
+        GetImageSaveSettingsError = (int)ErrorMessage.ErrorFailedSaveSettingsFileAndBackToBackgroundsList,
+        GetImageCannotReadImageError = (int)ErrorMessage.ErrorFailedOpenImageFileAndBackToBackgroundsList,
         // An image's size could not be read and the page goes back to the list.
         CalcImagePositionError = (int)ErrorMessage.ErrorFailedOpenImageFileAndBackToBackgroundsList,
     }

@@ -893,9 +893,9 @@ namespace MultiBackgrounds.Pages
                                 result = result switch
                                 {
                                     0 => (int)MessageBoxError.SetWallpaperError,
-                                    1 => (int)MessageBoxError.HisutouryouNoFileOpenError,
-                                    2 => (int)MessageBoxError.TempBitmapFileCreateError,
-                                    3 => (int)MessageBoxError.SetWallpaperCannotReadIMageError,
+                                    1 => (int)MessageBoxError.SetWallpaperSaveImageError,
+                                    2 => (int)MessageBoxError.SetWallpaperSaveSettingsError,
+                                    3 => (int)MessageBoxError.SetWallpaperCannotReadImageError,
                                     _ => result
                                 };
                                 MainWindow.ShowErrorMessage(result);
@@ -942,9 +942,9 @@ namespace MultiBackgrounds.Pages
                         error = error switch
                         {
                             0 => (int)MessageBoxError.GetImageError,
-                            1 => (int)MessageBoxError.ThumbnailFileNotExist,
-                            2 => (int)MessageBoxError.GetImageByteError,
-                            3 => (int)MessageBoxError.CSSerizlizerGetImageByteError,
+                            1 => (int)MessageBoxError.GetImageSaveImageError,
+                            2 => (int)MessageBoxError.GetImageSaveSettingsError,
+                            3 => (int)MessageBoxError.GetImageCannotReadImageError,
                             _ => error
                         };
                         MainWindow.ShowErrorMessage(error);
@@ -1079,9 +1079,9 @@ namespace MultiBackgrounds.Pages
                     error = error switch
                     {
                         0 => (int)MessageBoxError.GetImageError,
-                        1 => (int)MessageBoxError.ThumbnailFileNotExist,
-                        2 => (int)MessageBoxError.GetImageByteError,
-                        3 => (int)MessageBoxError.CSSerizlizerGetImageByteError,
+                        1 => (int)MessageBoxError.GetImageSaveImageError,
+                        2 => (int)MessageBoxError.GetImageSaveSettingsError,
+                        3 => (int)MessageBoxError.GetImageCannotReadImageError,
                         _ => error
                     };
                     MainWindow.ShowErrorMessage(error);
@@ -1266,9 +1266,9 @@ namespace MultiBackgrounds.Pages
                         result = result switch
                         {
                             0 => (int)MessageBoxError.SetWallpaperError,
-                            1 => (int)MessageBoxError.HisutouryouNoFileOpenError,
-                            2 => (int)MessageBoxError.TempBitmapFileCreateError,
-                            3 => (int)MessageBoxError.SetWallpaperCannotReadIMageError,
+                            1 => (int)MessageBoxError.SetWallpaperSaveImageError,
+                            2 => (int)MessageBoxError.SetWallpaperSaveSettingsError,
+                            3 => (int)MessageBoxError.SetWallpaperCannotReadImageError,
                             _ => result
                         };
                         MainWindow.ShowErrorMessage(result);

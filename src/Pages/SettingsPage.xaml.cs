@@ -48,10 +48,10 @@ namespace MultiBackgrounds.Pages
             };
             notificationAreaToggle.IsOn = Properties.Settings.Default.NotificationArea;
 
-            var version = System.Reflection.Assembly.GetExecutingAssembly();
+            var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             // Only Major.Minor.Build is shown; the Revision part of the assembly version is
             // dropped.
-            versionText.Text = "Ver." + version.GetName().Version.Major + "." + version.GetName().Version.Minor + "." + version.GetName().Version.Build;
+            versionText.Text = "Ver." + assembly.GetName().Version.Major + "." + assembly.GetName().Version.Minor + "." + assembly.GetName().Version.Build;
 
             // Theme brushes are applied only once, on the first Loaded, because Loaded fires again
             // each time the page is navigated back to.
